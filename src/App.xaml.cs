@@ -43,13 +43,17 @@ namespace SimplePunchTimeTracker
                 // trigger it.
                 bool isExisting = _settingsService.IsExistingInstallation();
 
+                // Configure application to not shutdown when the setup or main window is closed;
+                // MainWindow shuts it down when it is closed.
+                Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+
                 // Show first run setup window for new installations
                 if (!isExisting || (settings == null && !isExisting))
                 {
                     Debug.WriteLine("New installation detected, showing setup window");
                     // Modal setup blocks until finished. Closing it without success shuts down; on
-                    // success startup also ends here, skipping license and time checks this
-                    // launch.
+                    // success startup goes on through the trial, license and update checks to the
+                    // main window.
                     var setupWindow = new FirstRunSetupWindow(_settingsService);
                     if (!setupWindow.ShowDialog().GetValueOrDefault())
                     {
@@ -57,7 +61,6 @@ namespace SimplePunchTimeTracker
                         Shutdown();
                         return;
                     }
-                    return;
                 }
 
                 // Check time validation for trial versions
@@ -95,9 +98,6 @@ namespace SimplePunchTimeTracker
 
                 // Initialize trial if needed
                 _licenseService.InitializeTrialIfNeeded();
-
-                // Configure application to not shutdown when main window is closed
-                Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
                 // Check license first and handle any activation
                 if (!await ValidateLicenseAndShowDialogs())

@@ -1,0 +1,10 @@
+namespace SimplePunchTimeTracker.Models
+{
+    public enum Currency
+    {
+        USD,
+        EUR,
+        GBP,
+        CAD
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimplePunchTimeTracker.Models
+{
+    public enum DateFormatType
+    {
+        DDMMYYYY,
+        MMDDYYYY,
+        YYYYMMDD
+    }
+}

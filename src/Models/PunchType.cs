@@ -1,0 +1,8 @@
+namespace SimplePunchTimeTracker.Models
+{
+    public enum PunchType
+    {
+        In,
+        Out
+    }
+}
