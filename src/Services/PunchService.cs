@@ -178,12 +178,14 @@ namespace SimplePunchTimeTracker.Services
 
         public async Task<bool> CanPunchInAsync(string pin)
         {
-            return true;
+            var status = await GetLastPunchStatusAsync(pin);
+            return status.IsSuccess && status.PunchType == PunchType.Out;
         }
 
         public async Task<bool> CanPunchOutAsync(string pin)
         {
-            return true;
+            var status = await GetLastPunchStatusAsync(pin);
+            return status.IsSuccess && status.PunchType == PunchType.In;
         }
 
         public async Task<PunchResult> AddManualPunchAsync(PunchRecord record)
