@@ -162,9 +162,8 @@ namespace SimplePunchTimeTracker.Views.Pages
         }
 
         /// <summary>
-        /// Hours show as hh:mm from a TimeSpan, so a total of 26 hours 30 minutes shows as 02:30
-        /// because whole days are not printed. Pay shows with two decimals after the currency
-        /// symbol from settings.
+        /// Hours show as hours:minutes through TimeService.FormatDuration, which counts past 24
+        /// hours. Pay shows with two decimals after the currency symbol from settings.
         /// </summary>
         private void UpdateTotalsDisplay()
         {
@@ -178,7 +177,7 @@ namespace SimplePunchTimeTracker.Views.Pages
             var symbol = settings.DefaultCurrency.GetSymbol();
             
             TotalEmployeesBlock.Text = $"Employees: {_currentReport.TotalEmployees}";
-            TotalHoursBlock.Text = $"Total Hours: {_currentReport.TotalHours:hh\\:mm}";
+            TotalHoursBlock.Text = $"Total Hours: {_timeService.FormatDuration(_currentReport.TotalHours)}";
             TotalPayBlock.Text = $"Total Pay: {symbol}{_currentReport.TotalPay:N2}";
         }
 
