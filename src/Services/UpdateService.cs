@@ -25,7 +25,9 @@ namespace SimplePunchTimeTracker.Services
                 client.Timeout = TimeSpan.FromSeconds(5); // 5 second timeout
 
                 string currentVersion = VersionService.GetCurrentVersion();
-                string latestVersion = await client.GetStringAsync("https://updates.example/current.txt");
+                // SPTT_UPDATE_URL points the check at another server, such as a local stand-in.
+                string latestVersion = await client.GetStringAsync(
+                    Environment.GetEnvironmentVariable("SPTT_UPDATE_URL") ?? "https://updates.example/current.txt");
                 
                 // Trim the version string to remove any whitespace or newlines
                 latestVersion = latestVersion.Trim();
