@@ -45,7 +45,6 @@ namespace MaterialDesignThemes.Wpf
     {
         private readonly DispatcherTimer _timer = new();
         private SnackbarMessageQueue? _messageQueue;
-        private bool _showing;
 
         public Snackbar()
         {
@@ -67,14 +66,14 @@ namespace MaterialDesignThemes.Wpf
 
         private void OnMessageQueued(object? sender, EventArgs e)
         {
-            if (!_showing) ShowNext();
+            // The timer runs exactly while a message is shown.
+            if (!_timer.IsEnabled) ShowNext();
         }
 
         private void ShowNext()
         {
             _timer.Stop();
             var message = _messageQueue?.TakeNext();
-            _showing = message != null;
             if (message == null)
             {
                 Visibility = Visibility.Collapsed;
