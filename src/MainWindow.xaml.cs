@@ -150,7 +150,7 @@ namespace SimplePunchTimeTracker
             var password = AdminPasswordBox.Password;
             AdminPasswordBox.Clear();
 
-            if (string.IsNullOrEmpty(password) || settings == null || password != settings.AdminPassword)
+            if (string.IsNullOrEmpty(password) || settings == null || !SettingsService.VerifyPassword(password, settings.AdminPassword))
             {
                 ShowStatusMessage("Incorrect admin password.");
                 return;

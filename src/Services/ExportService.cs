@@ -378,7 +378,7 @@ namespace SimplePunchTimeTracker.Services
                               $"{summary.DaysWorked}," +
                               $"{FormatTotalHours(summary.TotalHours)}," +
                               $"{summary.AverageHoursPerDay.ToString(@"hh\:mm")}," +
-                              $"{(summary.TotalPay.HasValue ? $"{summary.CurrencySymbol}{summary.TotalPay:N2}" : "N/A")}";
+                              $"{(summary.TotalPay.HasValue ? $"\"{summary.CurrencySymbol}{summary.TotalPay:N2}\"" : "N/A")}";
                     writer.WriteLine(line);
                 }
             }
@@ -395,11 +395,11 @@ namespace SimplePunchTimeTracker.Services
                     foreach (var employee in daily.EmployeeDetails.OrderBy(e => e.EmployeeName))
                     {
                         // The date is quoted because a custom date format may contain commas or
-                        // spaces.
+                        // spaces, and the pay because N2 may put a comma in it.
                         var line = $"\"{daily.Date.ToString(_dateFormat.GetFormatString())}\"," +
                                   $"\"{employee.EmployeeName.Replace("\"", "\"\"")}\"," +
                                   $"{employee.TotalHours.ToString(@"hh\:mm")}," +
-                                  $"{(employee.DailyPay.HasValue ? $"{employee.CurrencySymbol}{employee.DailyPay:N2}" : "N/A")}";
+                                  $"{(employee.DailyPay.HasValue ? $"\"{employee.CurrencySymbol}{employee.DailyPay:N2}\"" : "N/A")}";
                         writer.WriteLine(line);
                     }
                 }
@@ -587,9 +587,8 @@ namespace SimplePunchTimeTracker.Services
 
                 dailySummary.AddCell(new Cell().Add(new Paragraph(daily.TotalEmployees.ToString())));
                 dailySummary.AddCell(new Cell().Add(new Paragraph(FormatTotalHours(daily.TotalHours))));
-                // This line always uses a "$" prefix and does not handle a null value, unlike the
-                // per-employee columns, which use CurrencySymbol and show "N/A".
-                dailySummary.AddCell(new Cell().Add(new Paragraph($"${daily.TotalPay:N2}")));
+                // The day's total carries the currency symbol of its employees' pay.
+                dailySummary.AddCell(new Cell().Add(new Paragraph($"{daily.EmployeeDetails.FirstOrDefault()?.CurrencySymbol}{daily.TotalPay:N2}")));
 
                 document.Add(dailySummary);
 

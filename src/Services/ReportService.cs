@@ -29,11 +29,11 @@ public class ReportService
     {
         using var context = _databaseService.GetContext();
         
-        // Base query for the date range
+        // Base query for the date range, with the day after it for a shift that ends past midnight
         var query = context.PunchRecords
             .Include(p => p.Employee)
             .Where(p => p.PunchTime.Date >= startDate.Date && 
-                       p.PunchTime.Date <= endDate.Date);
+                       p.PunchTime.Date <= endDate.Date.AddDays(1));
 
         // Add employee filter if specified
         if (employeeId.HasValue)
@@ -42,9 +42,10 @@ public class ReportService
         }
 
         // Get all relevant punches ordered by time
-        var punches = await query
+        var fetched = await query
             .OrderBy(p => p.PunchTime)
             .ToListAsync();
+        var punches = fetched.Where(p => ShiftDate(p, fetched) <= endDate.Date).ToList();
 
         // Generate complete report
         var report = new CompleteReport
@@ -67,7 +68,7 @@ public class ReportService
     private async Task<List<DailyReport>> GenerateDailyReportsAsync(List<PunchRecord> punches)
     {
         var dailyReports = new List<DailyReport>();
-        var groupedByDate = punches.GroupBy(p => p.PunchTime.Date);
+        var groupedByDate = punches.GroupBy(p => ShiftDate(p, punches));
 
         foreach (var dateGroup in groupedByDate.OrderBy(g => g.Key))
         {
@@ -160,6 +161,19 @@ public class ReportService
     }
 
     /// <summary>
+    /// The day a punch counts for: an Out punch that closes the employee's In of the day before
+    /// counts for that day, so a shift across midnight forms one pair
+    /// </summary>
+    private static DateTime ShiftDate(PunchRecord punch, List<PunchRecord> punches)
+    {
+        var previous = punches.Take(punches.IndexOf(punch)).LastOrDefault(p => p.EmployeeId == punch.EmployeeId);
+        return punch.PunchType == PunchType.Out && previous?.PunchType == PunchType.In &&
+               previous.PunchTime.Date == punch.PunchTime.Date.AddDays(-1)
+            ? previous.PunchTime.Date
+            : punch.PunchTime.Date;
+    }
+
+    /// <summary>
     /// Generates summary reports for employees
     /// </summary>
     private async Task<List<EmployeeSummary>> GenerateSummariesAsync(
@@ -175,9 +189,9 @@ public class ReportService
         {
             var employee = employeeGroup.First().Employee;
             var employeePunchPairs = new List<PunchPair>();
-            var uniqueDays = employeeGroup.Select(p => p.PunchTime.Date).Distinct().Count();
+            var uniqueDays = employeeGroup.Select(p => ShiftDate(p, punches)).Distinct().Count();
 
-            var dailyGroups = employeeGroup.GroupBy(p => p.PunchTime.Date);
+            var dailyGroups = employeeGroup.GroupBy(p => ShiftDate(p, punches));
 
             // Generate punch pairs
             foreach (var dayGroup in dailyGroups)

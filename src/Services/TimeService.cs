@@ -17,7 +17,7 @@ namespace SimplePunchTimeTracker.Services
         public DateTime RoundTime(DateTime time)
         {
             var settings = _settingsService.LoadSettings();
-            int roundingInterval = settings.RoundingInterval;
+            int roundingInterval = settings?.RoundingInterval ?? 5;
             
             // Ensure valid interval
             if (roundingInterval <= 0 || roundingInterval > 60)

@@ -117,6 +117,26 @@ public class ReportsTests
     }
 
     [Fact]
+    public async Task CompleteReport_KeepsAShiftAcrossMidnightOnItsFirstDay()
+    {
+        Punch(_ann, "2026-03-05 22:00", PunchType.In);
+        Punch(_ann, "2026-03-06 06:00", PunchType.Out);
+
+        var (lastDay, _) = await ReportAsync("2026-03-05", "2026-03-05");
+        var (bothDays, _) = await ReportAsync("2026-03-05", "2026-03-06");
+
+        foreach (var report in new[] { lastDay, bothDays })
+        {
+            var day = Assert.Single(report.DailyReports);
+            Assert.Equal(new DateTime(2026, 3, 5), day.Date);
+            var pair = Assert.Single(Assert.Single(day.EmployeeDetails).PunchPairs);
+            Assert.Equal(DateTime.Parse("2026-03-06 06:00"), pair.ActualOutTime);
+            var ann = Assert.Single(report.Summaries);
+            Assert.Equal((1, TimeSpan.FromHours(8), (decimal?)160m), (ann.DaysWorked, ann.TotalHours, ann.TotalPay));
+        }
+    }
+
+    [Fact]
     public async Task CompleteReport_IsExportedToExcelCsvAndPdf()
     {
         var (report, _) = await ReportAsync("2026-03-02", "2026-03-03");
@@ -142,7 +162,7 @@ public class ReportsTests
 
         Assert.True(exportService.ExportCompleteReport(report, false, Path.Combine(folder, "pay.csv")));
         Assert.False(File.Exists(Path.Combine(folder, "pay.csv")));
-        Assert.Contains("\"Ann\",2,14:00,07:00,€280.00", File.ReadAllLines(Path.Combine(folder, "pay_Summary.csv")));
+        Assert.Contains("\"Ann\",2,14:00,07:00,\"€280.00\"", File.ReadAllLines(Path.Combine(folder, "pay_Summary.csv")));
         Assert.Contains("\"2026-03-02\",\"Bob\",02:55,N/A", File.ReadAllLines(Path.Combine(folder, "pay_Detailed.csv")));
         Assert.Contains("\"2026-03-02\",\"Ann\",08:58,17:02,09:00,17:00,08:00", File.ReadAllLines(Path.Combine(folder, "pay_PunchDetails.csv")));
         Assert.True(exportService.ExportCompleteReport(report, true, Path.Combine(folder, "short.csv")));
@@ -157,6 +177,22 @@ public class ReportsTests
         var summaryPdf = Assert.Single(PdfPages(Path.Combine(folder, "summary.pdf")));
         Assert.Contains("(Time Tracking Report)", summaryPdf);
         Assert.DoesNotContain("Daily Details", summaryPdf);
+    }
+
+    [Fact]
+    public async Task CompleteReport_ToCsv_KeepsAPayOfAThousandInOneColumn()
+    {
+        var cy = new Employee { Name = "Cy", Pin = "4567", IsActive = true, HourlySalary = 150m };
+        await _databaseService.AddEmployeeAsync(cy);
+        Punch(cy, "2026-03-05 09:00", PunchType.In);
+        Punch(cy, "2026-03-05 17:00", PunchType.Out);
+        var (report, _) = await ReportAsync("2026-03-05", "2026-03-05");
+        var path = Path.Combine(TestEnvironment.DataFolder, "pay.csv");
+
+        Assert.True(new ExportService(DateFormatType.YYYYMMDD).ExportCompleteReport(report, false, path));
+
+        Assert.Equal("\"Cy\",1,08:00,08:00,\"€1,200.00\"", File.ReadAllLines(Path.Combine(TestEnvironment.DataFolder, "pay_Summary.csv"))[4]);
+        Assert.Equal("\"2026-03-05\",\"Cy\",08:00,\"€1,200.00\"", File.ReadAllLines(Path.Combine(TestEnvironment.DataFolder, "pay_Detailed.csv"))[1]);
     }
 
     private static List<string> PdfPages(string path)

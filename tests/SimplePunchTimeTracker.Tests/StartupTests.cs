@@ -18,7 +18,11 @@ public class StartupTests
 
         var settings = new SettingsService().LoadSettings();
         Assert.NotNull(settings);
-        Assert.Equal("secret", settings.AdminPassword);
+        Assert.NotEqual("secret", settings.AdminPassword);
+        Assert.True(SettingsService.VerifyPassword("secret", settings.AdminPassword));
+        Assert.False(SettingsService.VerifyPassword("Secret", settings.AdminPassword));
+        // Settings written before the password was hashed hold it as it was typed.
+        Assert.True(SettingsService.VerifyPassword("secret", "secret"));
         Assert.Equal(Currency.GBP, settings.DefaultCurrency);
         Assert.Equal(DateFormatType.DDMMYYYY, settings.DateFormat);
         Assert.Equal(5, settings.RoundingInterval);
@@ -52,14 +56,14 @@ public class StartupTests
         updated.RoundingInterval = 15;
         updated.DefaultCurrency = Currency.CAD;
         updated.DateFormat = DateFormatType.MMDDYYYY;
-        updated.AdminPassword = "changed";
+        updated.AdminPassword = SettingsService.HashPassword("changed");
         settingsService.SaveSettings(updated);
 
         var reloaded = new SettingsService().LoadSettings()!;
         Assert.Equal(15, reloaded.RoundingInterval);
         Assert.Equal(Currency.CAD, reloaded.DefaultCurrency);
         Assert.Equal("MM/dd/yyyy", new SettingsService().GetCurrentDateFormatString());
-        Assert.Equal("changed", reloaded.AdminPassword);
+        Assert.True(SettingsService.VerifyPassword("changed", reloaded.AdminPassword));
     }
 
     [Fact]

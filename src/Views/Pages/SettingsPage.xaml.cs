@@ -167,7 +167,7 @@ namespace SimplePunchTimeTracker.Views.Pages
             }
 
             // Verify current password
-            if (CurrentPasswordBox.Password != _originalSettings.AdminPassword)
+            if (!SettingsService.VerifyPassword(CurrentPasswordBox.Password, _originalSettings.AdminPassword))
             {
                 MessageBox.Show("Current password is incorrect.",
                     "Validation Error",
@@ -228,7 +228,7 @@ namespace SimplePunchTimeTracker.Views.Pages
                 // Only update password if a new one is provided
                 if (!string.IsNullOrEmpty(NewPasswordBox.Password))
                 {
-                    updatedSettings.AdminPassword = NewPasswordBox.Password;
+                    updatedSettings.AdminPassword = SettingsService.HashPassword(NewPasswordBox.Password);
                 }
 
                 _settingsService.SaveSettings(updatedSettings);
