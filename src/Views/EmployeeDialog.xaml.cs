@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
@@ -169,7 +170,7 @@ namespace SimplePunchTimeTracker.Views
                 return false;
             }
 
-            if (PinBox.Password.Length != 4 || !int.TryParse(PinBox.Password, out _))
+            if (PinBox.Password.Length != 4 || !int.TryParse(PinBox.Password, NumberStyles.None, CultureInfo.InvariantCulture, out _))
             {
                 MessageBox.Show("PIN must be exactly 4 digits.", "Validation Error", 
                     MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -19,14 +19,17 @@ namespace SimplePunchTimeTracker.Views
             InitializeComponent();
             _settingsService = settingsService;
 
-            // On an existing installation the window closes from inside its constructor, before
-            // the combo boxes are filled; callers get DialogResult false and no settings are
+            // On an existing installation the window closes as soon as it is shown as a dialog,
+            // without filling the combo boxes; callers get DialogResult false and no settings are
             // written.
             if (_settingsService.IsExistingInstallation())
             {
                 Debug.WriteLine("Preventing setup window for existing installation");
-                DialogResult = false;
-                Close();
+                Loaded += (s, e) =>
+                {
+                    DialogResult = false;
+                    Close();
+                };
                 return;
             }
 
@@ -207,7 +210,8 @@ namespace SimplePunchTimeTracker.Views
         protected override void OnClosing(CancelEventArgs e)
         {
             // Only a user-started close reaches here with both unset; CompleteSetup sets
-            // _isClosing before closing, and the constructor path already set DialogResult.
+            // _isClosing before closing, and the existing-installation path already set
+            // DialogResult.
             if (!_isClosing && DialogResult == null)
             {
                 var result = MessageBox.Show(

@@ -118,8 +118,8 @@ namespace SimplePunchTimeTracker.Views
                     var record = context.PunchRecords
                         .FirstOrDefault(p => p.Id == _existingRecord.Id);
 
-                    // If the record was deleted meanwhile, nothing is updated, SaveChanges writes
-                    // nothing, Result stays null and the dialog still closes with true.
+                    // If the record was deleted meanwhile, the error below is shown and the dialog
+                    // stays open.
                     if (record != null)
                     {
                         record.EmployeeId = employee.Id;
@@ -130,6 +130,10 @@ namespace SimplePunchTimeTracker.Views
                         // checkbox only shows this.
                         record.IsModifiedByAdmin = true;
                         Result = record;
+                    }
+                    else
+                    {
+                        throw new InvalidOperationException("The record no longer exists.");
                     }
                 }
 

@@ -203,9 +203,9 @@ namespace SimplePunchTimeTracker.Views.Pages
         }
 
           /// <summary>
-          /// Date formatting comes from settings. The pickers get a copy of en-US culture with the
-          /// custom short and long patterns, and the grid's second column gets the same format as
-          /// its StringFormat.
+          /// Date formatting comes from settings. The pickers read the thread's culture, which
+          /// becomes a copy of the current culture with the custom short and long patterns, and
+          /// the grid's second column gets the same format as its StringFormat.
           /// </summary>
           private void ConfigureDatePickers()
         {
@@ -213,14 +213,12 @@ namespace SimplePunchTimeTracker.Views.Pages
             var formatString = _settingsService.GetCurrentDateFormatString();
             
             // Set up CultureInfo with custom date format
-            var cultureInfo = new CultureInfo("en-US");
+            var cultureInfo = (CultureInfo)CultureInfo.CurrentCulture.Clone();
             cultureInfo.DateTimeFormat.ShortDatePattern = formatString;
             cultureInfo.DateTimeFormat.LongDatePattern = formatString;
             
-            // Update date pickers
-            var language = XmlLanguage.GetLanguage(cultureInfo.IetfLanguageTag);
-            StartDatePicker.Language = language;
-            EndDatePicker.Language = language;
+            // Update date pickers; a Language would carry only the tag, not the patterns
+            CultureInfo.CurrentCulture = cultureInfo;
 
             // Update DataGrid column format
             if (PunchLogsGrid.Columns.Count >= 2 && 

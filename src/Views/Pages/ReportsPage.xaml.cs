@@ -19,7 +19,7 @@ namespace SimplePunchTimeTracker.Views.Pages
         private readonly TimeService _timeService;
         private readonly ReportService _reportService;
         private readonly SettingsService _settingsService;
-        private readonly ExportService _exportService;
+        private ExportService _exportService;
         private CompleteReport? _currentReport;
         /// <summary>
         /// One collection kept for the life of the page and bound once as the ItemsSource, so
@@ -34,8 +34,8 @@ namespace SimplePunchTimeTracker.Views.Pages
             _settingsService = new SettingsService();
             _databaseService = new DatabaseService();
             _timeService = new TimeService(_settingsService);
-            // The export service takes the date format read at construction, so it does not pick
-            // up a format changed afterwards.
+            // The export service takes the date format read here, and is built again when the
+            // settings change.
             _exportService = new ExportService(_settingsService.LoadSettings().DateFormat);
             _reportService = new ReportService(_databaseService, _timeService, _settingsService);
             
@@ -58,6 +58,7 @@ namespace SimplePunchTimeTracker.Views.Pages
             {
                 mainWindow.SettingsUpdated += (s, e) =>
                 {
+                    _exportService = new ExportService(_settingsService.LoadSettings().DateFormat);
                     RefreshReportDisplay();
                     UpdateDateFormat();
                 };
@@ -146,13 +147,12 @@ namespace SimplePunchTimeTracker.Views.Pages
                 var dateFormat = _settingsService.GetCurrentDateFormatString();
                 
                 // Set the date format
-                var cultureInfo = new CultureInfo("en-US");
+                var cultureInfo = (CultureInfo)CultureInfo.CurrentCulture.Clone();
                 cultureInfo.DateTimeFormat.ShortDatePattern = dateFormat;
                 cultureInfo.DateTimeFormat.LongDatePattern = dateFormat;
                 
-                var language = XmlLanguage.GetLanguage(cultureInfo.IetfLanguageTag);
-                StartDatePicker.Language = language;
-                EndDatePicker.Language = language;
+                // The pickers read the thread's culture; a Language would carry only the tag
+                CultureInfo.CurrentCulture = cultureInfo;
             }
             catch (Exception ex)
             {
