@@ -45,15 +45,16 @@ public class ReportService
         var fetched = await query
             .OrderBy(p => p.PunchTime)
             .ToListAsync();
-        var punches = fetched.Where(p => ShiftDate(p, fetched) <= endDate.Date).ToList();
+        var shiftDates = GetShiftDates(fetched);
+        var punches = fetched.Where(p => shiftDates[p] <= endDate.Date).ToList();
 
         // Generate complete report
         var report = new CompleteReport
         {
             StartDate = startDate,
             EndDate = endDate,
-            DailyReports = await GenerateDailyReportsAsync(punches),
-            Summaries = await GenerateSummariesAsync(punches, startDate, endDate)
+            DailyReports = await GenerateDailyReportsAsync(punches, shiftDates),
+            Summaries = await GenerateSummariesAsync(punches, shiftDates, startDate, endDate)
         };
 
         // Generate period display string
@@ -65,10 +66,11 @@ public class ReportService
     /// <summary>
     /// Generates daily reports with employee details and punch pairs
     /// </summary>
-    private async Task<List<DailyReport>> GenerateDailyReportsAsync(List<PunchRecord> punches)
+    private async Task<List<DailyReport>> GenerateDailyReportsAsync(
+        List<PunchRecord> punches, Dictionary<PunchRecord, DateTime> shiftDates)
     {
         var dailyReports = new List<DailyReport>();
-        var groupedByDate = punches.GroupBy(p => ShiftDate(p, punches));
+        var groupedByDate = punches.GroupBy(p => shiftDates[p]);
 
         foreach (var dateGroup in groupedByDate.OrderBy(g => g.Key))
         {
@@ -161,16 +163,24 @@ public class ReportService
     }
 
     /// <summary>
-    /// The day a punch counts for: an Out punch that closes the employee's In of the day before
-    /// counts for that day, so a shift across midnight forms one pair
+    /// The day each punch counts for, from punches ordered by time: an Out punch that closes the
+    /// employee's In of the day before counts for that day, so a shift across midnight forms one
+    /// pair
     /// </summary>
-    private static DateTime ShiftDate(PunchRecord punch, List<PunchRecord> punches)
+    private static Dictionary<PunchRecord, DateTime> GetShiftDates(List<PunchRecord> punches)
     {
-        var previous = punches.Take(punches.IndexOf(punch)).LastOrDefault(p => p.EmployeeId == punch.EmployeeId);
-        return punch.PunchType == PunchType.Out && previous?.PunchType == PunchType.In &&
-               previous.PunchTime.Date == punch.PunchTime.Date.AddDays(-1)
-            ? previous.PunchTime.Date
-            : punch.PunchTime.Date;
+        var shiftDates = new Dictionary<PunchRecord, DateTime>();
+        var previousPunches = new Dictionary<int, PunchRecord>();
+        foreach (var punch in punches)
+        {
+            previousPunches.TryGetValue(punch.EmployeeId, out var previous);
+            shiftDates[punch] = punch.PunchType == PunchType.Out && previous?.PunchType == PunchType.In &&
+                                previous.PunchTime.Date == punch.PunchTime.Date.AddDays(-1)
+                ? previous.PunchTime.Date
+                : punch.PunchTime.Date;
+            previousPunches[punch.EmployeeId] = punch;
+        }
+        return shiftDates;
     }
 
     /// <summary>
@@ -178,6 +188,7 @@ public class ReportService
     /// </summary>
     private async Task<List<EmployeeSummary>> GenerateSummariesAsync(
         List<PunchRecord> punches, 
+        Dictionary<PunchRecord, DateTime> shiftDates,
         DateTime startDate, 
         DateTime endDate)
     {
@@ -189,9 +200,9 @@ public class ReportService
         {
             var employee = employeeGroup.First().Employee;
             var employeePunchPairs = new List<PunchPair>();
-            var uniqueDays = employeeGroup.Select(p => ShiftDate(p, punches)).Distinct().Count();
+            var uniqueDays = employeeGroup.Select(p => shiftDates[p]).Distinct().Count();
 
-            var dailyGroups = employeeGroup.GroupBy(p => ShiftDate(p, punches));
+            var dailyGroups = employeeGroup.GroupBy(p => shiftDates[p]);
 
             // Generate punch pairs
             foreach (var dayGroup in dailyGroups)
